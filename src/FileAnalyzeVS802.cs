@@ -543,12 +543,12 @@ namespace VS802_Update.Cls
         }
 
        /// <summary>
-       /// The trailing backslash keeps a sibling such as "temp\files2" from matching the
+       /// The trailing directory separator keeps a sibling such as "temp\files2" from matching the
        /// "temp\files" prefix. Case is ignored to match Windows paths.
        /// </summary>
        private bool IsInsideFilesFolder(string target)
        {
-           string root = Path.GetFullPath(baseDirectory + local_path).TrimEnd('\\') + "\\";
+           string root = Path.GetFullPath(baseDirectory + local_path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
            string full = Path.GetFullPath(target);
            return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
        }
