@@ -6,9 +6,15 @@ using Xunit;
 
 namespace VS802_Update.Tests
 {
-    public class StoreTests
+    public class StoreTests : IDisposable
     {
-        private readonly string connectionString = "Data Source=" + Path.Combine(Path.GetTempPath(), "vs802_" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly string file = Path.Combine(Path.GetTempPath(), "vs802_" + Guid.NewGuid().ToString("N") + ".db");
+        private string connectionString => "Data Source=" + file;
+
+        public void Dispose()
+        {
+            File.Delete(file);
+        }
 
         [Fact]
         public void EquipmentIsFoundByTypeAndNumberAndDeleted()
