@@ -103,7 +103,7 @@ namespace VS802_Update.Cls
             if (upgrade_type == 0)
             {
                 full_update_flag = false;                                     //部分升级
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     //按顺序依次获取各文件大小，从而获取偏移地址
                     //获取bootloader.bin
@@ -265,8 +265,14 @@ namespace VS802_Update.Cls
                     //获取APP1.bin
                     FileInfo f_info = new FileInfo(path);
                     // Everything from 0x400000 to end of file is the FAT disk image. A package
-                    // shorter than 0x400000 makes the length negative and the allocation throw.
+                    // shorter than 0x400000 is rejected.
                     long f_length = f_info.Length - 0x400000;
+                    if (f_length < 0)
+                    {
+                        fs.Close();
+                        error = strError1;
+                        return false;
+                    }
                     byte[] app2_buf = new byte[f_length];
                     fs.Seek(0x400000, SeekOrigin.Begin);
                     int readlen6 = fs.Read(app2_buf, 0, (int)f_length);
@@ -340,7 +346,11 @@ namespace VS802_Update.Cls
             Array.Copy(partition, 0, buff, 0, 396);
             try
             {
-                Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, buff);
+                if (Fatfs_Lib_Init(fatfs, (uint)fatfs.Length, buff) != FRESULT.FR_OK)
+                {
+                    error = strError2;
+                    return false;
+                }
             }
             catch
             {
@@ -363,6 +373,11 @@ namespace VS802_Update.Cls
                     Directory.CreateDirectory(baseDirectory + "temp\\files\\" + path_name[i].Replace(":", "").Replace("/", "\\"));          //创建磁盘
 
                     FRESULT fret = f_mount(path_name[i]);            //挂载并读取磁盘
+                    if (fret != FRESULT.FR_OK)
+                    {
+                        error = strError2;
+                        return false;
+                    }
 
                     if (!Creat_folder(path_name[i], out error))
                     {
@@ -508,12 +523,14 @@ namespace VS802_Update.Cls
                             error = strError1;
                             return false;
                         }
-                        FileStream fs = new FileStream(out_path, FileMode.Create);
-                        BinaryWriter w = new BinaryWriter(fs);
-                        w.Write(data, 0, (int)file_size);
+                        using (FileStream fs = new FileStream(out_path, FileMode.Create))
+                        {
+                            BinaryWriter w = new BinaryWriter(fs);
+                            w.Write(data, 0, (int)file_size);
 
-                        w.Close();
-                        fs.Close();
+                            w.Close();
+                            fs.Close();
+                        }
 
                         fret = f_close();
                     }

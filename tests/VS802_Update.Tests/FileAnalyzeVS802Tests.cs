@@ -77,6 +77,30 @@ namespace VS802_Update.Tests
         }
 
         [Fact]
+        public void SplitModeReadsAPackageThatIsOpenForReadingElsewhere()
+        {
+            string path = dir + "package.bin";
+            File.WriteAllBytes(path, new byte[0x400000]);
+            string error;
+            using (File.OpenRead(path))
+            {
+                Assert.True(analyzer.Analyze_all_files(path, true, true, 0, out error), error);
+            }
+        }
+
+        [Fact]
+        public void SplitModeFailsWhenThePartitionCannotBeMounted()
+        {
+            var package = new byte[0x410000];
+            package[0x11000 + 51] = 1;
+            Array.Copy(Encoding.ASCII.GetBytes("0:"), 0, package, 0x11000 + 53, 2);
+            File.WriteAllBytes(dir + "package.bin", package);
+            string error;
+            Assert.False(analyzer.Analyze_all_files(dir + "package.bin", true, true, 0, out error));
+            Assert.Equal("解析文件失败！", error);
+        }
+
+        [Fact]
         public void FullModeCopiesThePackage()
         {
             var package = Bytes(5000, 6);
@@ -88,10 +112,14 @@ namespace VS802_Update.Tests
         }
 
         [Fact]
-        public void SplitModeRefusesAPackageShorterThanTheBootloader()
+        public void SplitModeRefusesAPackageShorterThanItsLayout()
         {
             File.WriteAllBytes(dir + "short.bin", Bytes(0x8000, 7));
             string error;
+            Assert.False(analyzer.Analyze_all_files(dir + "short.bin", true, true, 0, out error));
+            Assert.Equal("解析错误！", error);
+
+            File.WriteAllBytes(dir + "short.bin", new byte[0x200000]);
             Assert.False(analyzer.Analyze_all_files(dir + "short.bin", true, true, 0, out error));
             Assert.Equal("解析错误！", error);
         }
