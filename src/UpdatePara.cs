@@ -7,18 +7,18 @@ namespace VS802_Update.Cls
     /// </summary>
     public class UpdatePara
     {
-        private string deivcetype;
+        private string devicetype;
         private string version;
         private string filepath;
         private int upgraded_type;
         private bool broadcastflag;
         private bool bootloaderflag;
         private bool recoveryflag;
-        private List<Equipment> l;
+        private List<Equipment> updatelist;
 
         public string Devleixing {
-            get { return deivcetype;}
-            set {deivcetype = value;}
+            get { return devicetype;}
+            set {devicetype = value;}
         }
         public string Version_file {
             get {return version;}
@@ -57,8 +57,8 @@ namespace VS802_Update.Cls
         /// </summary>
         public List<Equipment> Updatelist
         {
-            get { return l; }
-            set { l = value; }
+            get { return updatelist; }
+            set { updatelist = value; }
         }
     }
 }
