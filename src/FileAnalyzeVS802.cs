@@ -119,7 +119,6 @@ namespace VS802_Update.Cls
                         {
                             fs.Close();
                             error = strError1;
-                            error = strError1;
                             return false;
                         }
                         string bootage_path = baseDirectory + @"temp\loader\" + "bootloader" + ".bin";
@@ -415,26 +414,14 @@ namespace VS802_Update.Cls
             List<string> get_attr = new List<string>();
             List<UInt32> get_len = new List<UInt32>();
 
-            for (int i = 0; (ret == FRESULT.FR_OK); i++)
+            while (ret == FRESULT.FR_OK)
             {
-                if (i == 0)
-                {
-                    string dir_name = Encoding.Default.GetString(name_buff, 0, (int)name_len);
-                    string dir_atr = Encoding.Default.GetString(atr_buff, 0, 1);
+                string dir_name = Encoding.Default.GetString(name_buff, 0, (int)name_len);
+                string dir_atr = Encoding.Default.GetString(atr_buff, 0, 1);
 
-                    get_name.Add(dir_name);
-                    get_attr.Add(dir_atr);
-                    get_len.Add(file_len);
-                }
-                else
-                {
-                    string dir_name = Encoding.Default.GetString(name_buff, 0, (int)name_len);
-                    string dir_atr = Encoding.Default.GetString(atr_buff, 0, 1);
-
-                    get_name.Add(dir_name);
-                    get_attr.Add(dir_atr);
-                    get_len.Add(file_len);
-                }
+                get_name.Add(dir_name);
+                get_attr.Add(dir_atr);
+                get_len.Add(file_len);
                 ret = f_readdir_extern(name_buff, atr_buff, ref name_len, ref file_len);
             }
             f_closedir();
@@ -482,7 +469,6 @@ namespace VS802_Update.Cls
        private bool Creat_file(string file_name, UInt32 file_size, out string error)
         {
             FRESULT ret = FRESULT.FR_DISK_ERR;
-            FRESULT fret = FRESULT.FR_DISK_ERR;
             try
             {
                 ret = f_open(file_name);       //打开文件
@@ -514,7 +500,7 @@ namespace VS802_Update.Cls
                     if (ret == FRESULT.FR_OK && data_len == file_size)
                     {
                         string path = local_path + "\\" + file_name;
-                        string out_path = baseDirectory + path.Replace(":", "").Replace(":", "").Replace("/", "\\");
+                        string out_path = baseDirectory + path.Replace(":", "").Replace("/", "\\");
                         // The same containment check as for folders, applied before the file is
                         // written.
                         if (!IsInsideFilesFolder(out_path))
@@ -532,7 +518,7 @@ namespace VS802_Update.Cls
                             fs.Close();
                         }
 
-                        fret = f_close();
+                        f_close();
                     }
                     else
                     {
