@@ -121,12 +121,12 @@ namespace VS802_Update.Cls
                             error = strError1;
                             return false;
                         }
-                        string bootage_path = baseDirectory + @"temp\loader\" + "bootloader" + ".bin";
-                        FileStream bootage_fs = new FileStream(bootage_path, FileMode.Create);
-                        BinaryWriter bootage_w = new BinaryWriter(bootage_fs);
-                        bootage_w.Write(loader_buf);
-                        bootage_w.Close();
-                        bootage_fs.Close();
+                        string bootloader_path = baseDirectory + @"temp\loader\" + "bootloader" + ".bin";
+                        FileStream bootloader_fs = new FileStream(bootloader_path, FileMode.Create);
+                        BinaryWriter bootloader_w = new BinaryWriter(bootloader_fs);
+                        bootloader_w.Write(loader_buf);
+                        bootloader_w.Close();
+                        bootloader_fs.Close();
                     }
                     if (recoveryflag) //是否升级RECOVERY
                     {
@@ -272,9 +272,9 @@ namespace VS802_Update.Cls
                         error = strError1;
                         return false;
                     }
-                    byte[] app2_buf = new byte[f_length];
+                    byte[] fatfs_buf = new byte[f_length];
                     fs.Seek(0x400000, SeekOrigin.Begin);
-                    int readlen6 = fs.Read(app2_buf, 0, (int)f_length);
+                    int readlen6 = fs.Read(fatfs_buf, 0, (int)f_length);
                     if (readlen6 < f_length)
                     {
                         fs.Close();
@@ -285,7 +285,7 @@ namespace VS802_Update.Cls
                     fs.Close();
 
                     //解析文件
-                    if (!File_analyze(partition_buf, app2_buf, out error))
+                    if (!File_analyze(partition_buf, fatfs_buf, out error))
                     {
                         return false;
                     }
